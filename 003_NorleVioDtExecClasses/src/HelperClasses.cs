@@ -318,6 +318,6 @@ namespace NorleVio.DtExec.Classes
     /// </summary>
     public enum LogType
     {
-        Log, Event
+        Informational, Event
     }
 }

@@ -50,10 +50,10 @@ namespace NorleVio.DtExec.TestApplication
 
         public static void LogMessage(LogItem logItem)
         {
-            // A log type other than Log or Event writes nothing.
+            // A log type other than Informational or Event writes nothing.
             switch (logItem.LogType)
             {
-                case LogType.Log:
+                case LogType.Informational:
                     foreach(StreamWriter writer in LogStream )
                     {
                         writer.WriteLine(logItem.TimeStamp.ToString(Config.TimeStampFormat) +" "+ logItem.Message);
