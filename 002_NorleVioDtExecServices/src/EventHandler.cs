@@ -59,6 +59,10 @@ namespace NorleVio.DtExec.Services
 
             if (this.EventOptions.ReportPreExecute)
             {
+                if (exec is Package)
+                {
+                    this.LogPackageStart(exec as Package);
+                }
                 if (exec is EventsProvider)
                 {
                     this.LogEventsProviderEvent(exec as EventsProvider, "PreExecute");
@@ -204,7 +208,7 @@ namespace NorleVio.DtExec.Services
         {
             base.OnPostExecute(exec, ref fireAgain);
 
-            if (this.EventOptions.ReportInformation)
+            if (this.EventOptions.ReportPostExecute)
             {
                 if (exec is EventsProvider)
                 {

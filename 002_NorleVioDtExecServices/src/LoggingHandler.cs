@@ -74,6 +74,11 @@ namespace NorleVio.DtExec.Services
         {
             string text = "";
 
+            if (this.Logging.LogName)
+            {
+                text += eventName + "\t";
+            }
+
             if (this.Logging.LogStartAndEndTime)
             {
                 text += startTime.ToShortTimeString() + "\t";
