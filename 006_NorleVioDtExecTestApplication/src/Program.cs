@@ -78,7 +78,7 @@ namespace NorleVio.DtExec.TestApplication
 
                 if (package.EventsToConsole == true)
                 {
-                    EventStream.Add( new StreamWriter(System.Console.OpenStandardOutput())  );
+                    EventStream.Add( new StreamWriter(System.Console.OpenStandardOutput()) { AutoFlush = true });
                 }
                 if (package.EventsToFileName != "")
                 {
@@ -89,7 +89,7 @@ namespace NorleVio.DtExec.TestApplication
 
                 if (package.LogToConsole == true)
                 {
-                    LogStream.Add(new StreamWriter(System.Console.OpenStandardOutput()));
+                    LogStream.Add(new StreamWriter(System.Console.OpenStandardOutput()) { AutoFlush = true });
                 }
                 if (package.LogToFileName != "")
                 {
@@ -100,7 +100,7 @@ namespace NorleVio.DtExec.TestApplication
             finally
             {
                 // Close flushes each writer. Until then, buffered lines may not have appeared in
-                // the file or on the console.
+                // the file; the console writers flush each line as it comes.
                 foreach (StreamWriter writer in LogStream)
                 {
                     writer.Close();
