@@ -203,9 +203,10 @@ namespace Microsoft.SqlServer.Dts.Runtime
         {
             string executionGuid = Guid.NewGuid().ToString("B").ToUpperInvariant();
             bool fireAgain = true;
+            DefaultEvents receiver = events ?? new DefaultEvents();
             void Raise(string eventName, DtsContainer source, string message, int code, Action<DefaultEvents> raise)
             {
-                raise(events ?? new DefaultEvents());
+                raise(receiver);
                 if (log != null && log.Enabled)
                 {
                     byte[] dataBytes = new byte[0];
