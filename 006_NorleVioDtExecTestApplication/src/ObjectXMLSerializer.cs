@@ -504,10 +504,12 @@ namespace NorleVio.DtExec.TestApplication
                 System.Runtime.Serialization.Formatters.Binary.BinaryFormatter formatter =
                     new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
 
+                // FileMode.Create replaces an existing file's content, so no earlier bytes remain
+                // after the new data.
                 if (isolatedStorageFolder == null)
-                    fileStream = new System.IO.FileStream(XMLFilePathName, System.IO.FileMode.OpenOrCreate);
+                    fileStream = new System.IO.FileStream(XMLFilePathName, System.IO.FileMode.Create);
                 else
-                    fileStream = new System.IO.IsolatedStorage.IsolatedStorageFileStream(XMLFilePathName, System.IO.FileMode.OpenOrCreate, isolatedStorageFolder);
+                    fileStream = new System.IO.IsolatedStorage.IsolatedStorageFileStream(XMLFilePathName, System.IO.FileMode.Create, isolatedStorageFolder);
 
                 formatter.Serialize(fileStream, ObjectToSave);
                 // Set only after Serialize returns without throwing.

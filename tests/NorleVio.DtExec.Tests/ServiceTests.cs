@@ -145,6 +145,12 @@ namespace NorleVio.DtExec.Tests
             Assert.Equal("HH:mm", loaded.TimeStampFormat);
             Assert.True(loaded.Packages.Single().Execute);
             Assert.Equal("V", loaded.Packages.Single().Configurations.Single().Value);
+
+            string binary = Path.GetTempFileName(), fresh = Path.GetTempFileName();
+            Assert.True(serializer.Save(new string('x', 100), binary, SerializedFormatType.Binary));
+            serializer.Save("short", binary, SerializedFormatType.Binary);
+            serializer.Save("short", fresh, SerializedFormatType.Binary);
+            Assert.Equal(File.ReadAllBytes(fresh), File.ReadAllBytes(binary));
         }
     }
 
