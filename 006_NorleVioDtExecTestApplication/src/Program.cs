@@ -21,6 +21,12 @@ namespace NorleVio.DtExec.TestApplication
         /// </summary>
         static Configuration Config=new Configuration();
 
+        /// <summary>
+        /// The file names opened so far in this run. A package that names one of them again appends
+        /// to it, so the lines of the packages before it are kept.
+        /// </summary>
+        static HashSet<string> FilesOpened = new HashSet<string>();
+
         static void Main(string[] args)
         {
             // The settings file path must be the first argument. With no arguments this throws
@@ -82,7 +88,7 @@ namespace NorleVio.DtExec.TestApplication
                 }
                 if (package.EventsToFileName != "")
                 {
-                    EventStream.Add(new StreamWriter(package.EventsToFileName));
+                    EventStream.Add(new StreamWriter(package.EventsToFileName, !FilesOpened.Add(package.EventsToFileName)));
                 }
 
                 LogStream.Clear();
@@ -93,7 +99,10 @@ namespace NorleVio.DtExec.TestApplication
                 }
                 if (package.LogToFileName != "")
                 {
-                    LogStream.Add(new StreamWriter(package.LogToFileName));
+                    // A log file that is also the events file shares the events writer, as a second
+                    // writer could not open the file while the first holds it.
+                    LogStream.Add(package.LogToFileName == package.EventsToFileName ? EventStream[EventStream.Count - 1]
+                        : new StreamWriter(package.LogToFileName, !FilesOpened.Add(package.LogToFileName)));
                 }
                 ClientAgent.ClientAgent.ExecutePackage(package, LogMessage);
             }

@@ -98,13 +98,14 @@ namespace NorleVio.DtExec.Tests
         public void TestApplicationRunsExecutablePackagesWithDefaultsIntoFiles()
         {
             string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
-            string settings = Path.Combine(dir, "settings.xml"), log = Path.Combine(dir, "orders.log"), events = Path.Combine(dir, "orders.events"), skipped = Path.Combine(dir, "skipped.log");
+            string settings = Path.Combine(dir, "settings.xml"), log = Path.Combine(dir, "orders.log"), events = Path.Combine(dir, "orders.events"), skipped = Path.Combine(dir, "skipped.log"), both = Path.Combine(dir, "both.log");
             File.WriteAllText(settings, $@"<Configuration>
   <TimeStampFormat>HH:mm:ss</TimeStampFormat><DefaultEndPointToUse>Test</DefaultEndPointToUse>
   <DefaultLogging><LogMessage>true</LogMessage></DefaultLogging><DefaultEvents><ReportPreExecute>true</ReportPreExecute></DefaultEvents>
   <Packages>
     <PackageInformation><Path>{Sample("Orders.dtsx")}</Path><Execute>true</Execute><LogToFileName>{log}</LogToFileName><EventsToFileName>{events}</EventsToFileName></PackageInformation>
     <PackageInformation><Path>{Sample("Cleanup.dtsx")}</Path><LogToFileName>{skipped}</LogToFileName></PackageInformation>
+    <PackageInformation><Path>{Sample("Cleanup.dtsx")}</Path><Execute>true</Execute><LogToFileName>{both}</LogToFileName><EventsToFileName>{both}</EventsToFileName></PackageInformation>
   </Packages>
 </Configuration>");
 
@@ -114,6 +115,8 @@ namespace NorleVio.DtExec.Tests
             Assert.Contains(File.ReadLines(log), l => l.EndsWith(" Read 120 orders\t"));
             Assert.Contains(File.ReadLines(events), l => l.EndsWith(" Orders PreExecute"));
             Assert.False(File.Exists(skipped));
+            Assert.Contains(File.ReadLines(both), l => l.EndsWith(" Loading package"));
+            Assert.Contains(File.ReadLines(both), l => l.EndsWith(" Cleanup PreExecute"));
         }
 
         [Fact]
