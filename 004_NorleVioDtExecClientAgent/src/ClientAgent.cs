@@ -24,10 +24,18 @@ namespace NorleVio.DtExec.ClientAgent
                     IServiceNorleVioDtExec objService = objDuplexChannelFactory.CreateChannel();
                     result = objService.RunPackage(package);
                 }
+                catch
+                {
+                    // A failed call can leave the channel faulted, and Close would then throw in
+                    // place of the original error. Abort releases the factory, and the original
+                    // error is passed on.
+                    objDuplexChannelFactory.Abort();
+                    throw;
+                }
                 finally
                 {
-                    // The factory is closed even when RunPackage throws. A Close failure is caught
-                    // below like any other.
+                    // Closes the factory after a successful call; after Abort it does nothing. A
+                    // Close failure is caught below like any other.
                     objDuplexChannelFactory.Close();
                 }
             }
