@@ -40,6 +40,7 @@ namespace NorleVio.DtExec.Services
         {
             // First, get the callback
             callback = OperationContext.Current.GetCallbackChannel<ILogCallback>();
+            Package sqlPackage = null;
 
             try
             {
@@ -52,7 +53,7 @@ namespace NorleVio.DtExec.Services
                 }
 
                 // Now, Load the package
-                Package sqlPackage = sqlApplication.LoadPackage(package.Path, null);
+                sqlPackage = sqlApplication.LoadPackage(package.Path, null);
 
                 // Check for any applied configurations
                 this.SendBackMessage(LogType.Informational, "Package configurations: ");
@@ -103,6 +104,12 @@ namespace NorleVio.DtExec.Services
                 // Error during loading
                 this.SendBackMessage(LogType.Informational, "Error during package loading: " + e.Message);
                 return "Failure";
+            }
+            finally
+            {
+                // Releases the runtime's resources of the package on every path.
+                if (sqlPackage != null)
+                    sqlPackage.Dispose();
             }
         }
     }

@@ -32,11 +32,16 @@ namespace Microsoft.SqlServer.Dts.Runtime
 
     public abstract class Executable : DtsObject { }
 
-    public abstract class DtsContainer : Executable
+    public abstract class DtsContainer : Executable, IDisposable
     {
         internal readonly string ID = Guid.NewGuid().ToString("B").ToUpperInvariant();
         public string Name { get; set; }
         public DtsContainer Parent { get; internal set; }
+
+        /// <summary>
+        /// The stand-in holds no native or COM resources, so there is nothing to release.
+        /// </summary>
+        public void Dispose() { }
     }
 
     public abstract class EventsProvider : DtsContainer { }
