@@ -196,7 +196,7 @@ namespace NorleVio.DtExec.TestApplication
                     fileStream = new System.IO.IsolatedStorage.IsolatedStorageFileStream(XMLFilePathName, System.IO.FileMode.Open, isolatedStorageFolder);
 
                 //now deserialize and return the object
-                ObjectToLoad = formatter.Deserialize(fileStream as System.IO.Stream);
+                ObjectToLoad = formatter.Deserialize(fileStream);
             }
             finally
             {
